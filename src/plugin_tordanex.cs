@@ -54,10 +54,9 @@ namespace plugins
          */
         public void Registro1(StreamWriter arq, BeltaroEnviarLoteRpsEnvio envio)
         {
-            // Both bounds start at the current time, so the reported period always includes now.
-            // Earlier receipts only move the start back and later ones only move the end forward.
-            DateTime dataMin = DateTime.Now;
-            DateTime dataMax = DateTime.Now;
+            // The period runs from the earliest to the latest emission date of the receipts.
+            DateTime dataMin = DateTime.MaxValue;
+            DateTime dataMax = DateTime.MinValue;
             foreach(tcDeclaracaoPrestacaoServico a in envio.EnviarLoteRpsEnvio.LoteRps.ListaRps)
             {
                 if (a.InfDeclaracaoPrestacaoServico.Rps.DataEmissao < dataMin) dataMin = a.InfDeclaracaoPrestacaoServico.Rps.DataEmissao;
@@ -77,6 +76,7 @@ namespace plugins
         public void Registro2(StreamWriter arq, BeltaroEnviarLoteRpsEnvio envio)
         {
             int pos = 0;
+            valorTotalServicos = valorTotalDeducoes = valorTotalIss = valorTotalCofins = valorTotalCsll = valorTotalInss = valorTotalIr = valorTotalPis = 0;
             foreach (tcDeclaracaoPrestacaoServico rps in envio.EnviarLoteRpsEnvio.LoteRps.ListaRps)
             {
                 arq.Write("2");
@@ -147,7 +147,7 @@ namespace plugins
                 tcValoresDeclaracaoServico valores = rps.InfDeclaracaoPrestacaoServico.Servico.Valores;
                 arq.Write(valor(valores.ValorServicos));
                 // Totals are summed into instance fields that Registro9 reads. Registro2 must
-                // therefore run before Registro9, and the fields are not reset in this class.
+                // therefore run before Registro9, and it sets them back to zero for each file.
                 valorTotalServicos += valores.ValorServicos;
                 arq.Write(valor(valores.ValorDeducoes));
                 valorTotalDeducoes += valores.ValorDeducoes;
@@ -264,11 +264,11 @@ namespace plugins
 
             // The base gets a trailing separator so the prefix test below cannot match a sibling
             // folder. For example, "\\srv\\pasta2\\x.txt" must not pass for base "\\srv\\pasta".
-            String pastaBase = Path.GetFullPath(url + "\\");
-            if (!pastaBase.EndsWith("\\")) pastaBase += "\\";
+            String pastaBase = Path.GetFullPath(url + Path.DirectorySeparatorChar);
+            if (!pastaBase.EndsWith(Path.DirectorySeparatorChar.ToString())) pastaBase += Path.DirectorySeparatorChar;
             // GetFullPath resolves ".." segments before the check, so a name that climbs out of
             // the folder is rejected.
-            String caminhoCompleto = Path.GetFullPath(url + "\\" + arquivo);
+            String caminhoCompleto = Path.GetFullPath(url + Path.DirectorySeparatorChar + arquivo);
             if (!caminhoCompleto.StartsWith(pastaBase, StringComparison.OrdinalIgnoreCase))
             {
                 throw new ArgumentException("Nome de arquivo inválido: " + arquivo);
@@ -286,17 +286,18 @@ namespace plugins
                        "<ListaMensagemRetorno>" +
                        "<MensagemRetorno>" +
                        "<Codigo>00</Codigo>" +
-                       "<Mensagem>Arquivo " + url + "\\" + arquivo + " gerado com sucesso</Mensagem>" +
+                       "<Mensagem>Arquivo " + url + Path.DirectorySeparatorChar + arquivo + " gerado com sucesso</Mensagem>" +
                        "</MensagemRetorno>" +
                        "</ListaMensagemRetorno>" +
                        "</EnviarLoteRpsResposta>";
         }
         public void BeltaroEnviarLoteRpsSincrono(BeltaroEnviarLoteRpsEnvio envio, String url, X509Certificate2 certificado, int tentativas, int intervalo, ref String resposta)
         {
+            BeltaroEnviarLoteRps(envio, url, certificado, ref resposta);
         }
         public void BeltaroConsultarLoteRps(BeltaroConsultarLoteRpsEnvio envio, String url, X509Certificate2 certificado, ref String resposta)
         {
-            resposta = Rotinas.OperacaoNaoImplementada("ConsultarNfse");
+            resposta = Rotinas.OperacaoNaoImplementada("ConsultarLoteRps");
         }
         public void BeltaroCancelarNfse(BeltaroCancelarNfseEnvio envio, String url, X509Certificate2 certificado, ref String resposta)
         {
