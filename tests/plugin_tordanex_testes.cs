@@ -32,8 +32,9 @@ namespace testes
         {
             String resposta = null;
             plugin.BeltaroEnviarLoteRps(envio, pasta, null, ref resposta);
-            Assert.Contains("<Mensagem>Arquivo " + pasta + sep + envio.Arquivo + (envio.Arquivo.Contains(".") ? "" : ".txt") + " gerado com sucesso</Mensagem>", resposta);
-            return File.ReadAllLines(Path.Combine(pasta, envio.Arquivo.Contains(".") ? envio.Arquivo : envio.Arquivo + ".txt"));
+            String nome = envio.Arquivo.Contains(".") ? envio.Arquivo : envio.Arquivo + ".txt";
+            Assert.Contains("<Mensagem>Arquivo " + pasta + sep + nome + " gerado com sucesso</Mensagem>", resposta);
+            return File.ReadAllLines(Path.Combine(pasta, nome));
         }
 
         [Fact]
