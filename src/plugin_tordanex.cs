@@ -275,12 +275,18 @@ namespace plugins
             }
 
             // The file is created or overwritten, and the three record types must be written in
-            // the order 1, 2, 9.
+            // the order 1, 2, 9. It is closed even when a record throws.
             StreamWriter arq = new StreamWriter(caminhoCompleto);
-            Registro1(arq, envio);
-            Registro2(arq, envio);
-            Registro9(arq, envio);
-            arq.Close();
+            try
+            {
+                Registro1(arq, envio);
+                Registro2(arq, envio);
+                Registro9(arq, envio);
+            }
+            finally
+            {
+                arq.Close();
+            }
             // The message reports the path as url plus name, not the resolved full path.
             resposta = "<EnviarLoteRpsResposta>" +
                        "<ListaMensagemRetorno>" +

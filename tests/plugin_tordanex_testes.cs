@@ -72,6 +72,12 @@ namespace testes
             String resposta = null;
             Assert.Throws<ArgumentException>(() => new plugin_tordanex().BeltaroEnviarLoteRps(envio, dentro, null, ref resposta));
             Assert.False(File.Exists(Path.Combine(pasta, "fora.txt")));
+
+            // A send that fails on a receipt without a taker leaves the file free for the corrected resend.
+            envio = Lote();
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[1].InfDeclaracaoPrestacaoServico.Tomador = null;
+            Assert.Throws<NullReferenceException>(() => new plugin_tordanex().BeltaroEnviarLoteRps(envio, pasta, null, ref resposta));
+            Assert.Equal(4, Envia(new plugin_tordanex(), Lote(), pasta).Length);
         }
 
         [Fact]
