@@ -46,8 +46,7 @@ namespace plugins
             // because the decimal point follows the current culture. Example: 1234.5 becomes
             // "0000000001234.50", then "000000000123450", 15 characters with two implied decimals.
             // A negative value or one over 13 integer digits makes the field longer.
-            String a = valor.ToString("0000000000000.00");
-            return a.Replace(".", "").Replace(",", "");
+            return valor.ToString("0000000000000.00").Replace(".", "").Replace(",", "");
         }
         /*
          * REGISTRO 1 cabecalho
