@@ -56,10 +56,10 @@ namespace plugins
             // The period runs from the earliest to the latest emission date of the receipts.
             DateTime dataMin = DateTime.MaxValue;
             DateTime dataMax = DateTime.MinValue;
-            foreach(tcDeclaracaoPrestacaoServico a in envio.EnviarLoteRpsEnvio.LoteRps.ListaRps)
+            foreach(tcDeclaracaoPrestacaoServico rps in envio.EnviarLoteRpsEnvio.LoteRps.ListaRps)
             {
-                if (a.InfDeclaracaoPrestacaoServico.Rps.DataEmissao < dataMin) dataMin = a.InfDeclaracaoPrestacaoServico.Rps.DataEmissao;
-                if (a.InfDeclaracaoPrestacaoServico.Rps.DataEmissao > dataMax) dataMax = a.InfDeclaracaoPrestacaoServico.Rps.DataEmissao;
+                if (rps.InfDeclaracaoPrestacaoServico.Rps.DataEmissao < dataMin) dataMin = rps.InfDeclaracaoPrestacaoServico.Rps.DataEmissao;
+                if (rps.InfDeclaracaoPrestacaoServico.Rps.DataEmissao > dataMax) dataMax = rps.InfDeclaracaoPrestacaoServico.Rps.DataEmissao;
             }
             arq.Write("1");
             arq.Write("003");
